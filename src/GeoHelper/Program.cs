@@ -21,7 +21,7 @@ namespace Geo
             watcher.MovementThreshold = 1000;
             watcher.PositionChanged += Watcher_PositionChanged;  
 
-            bool started = watcher.TryStart(false, TimeSpan.FromMilliseconds(30000));
+            bool started = watcher.TryStart(false, TimeSpan.FromMilliseconds(MAX_WAIT_TIME_MS));
             if (!started || watcher.Permission == GeoPositionPermission.Denied)
             {
                 sendDenied();
